@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using torreRo;
 using MongoDB.Bson;
 using MongoDB.Driver;
@@ -21,7 +22,7 @@ namespace torreRo
             string[] To = { "alerts@mailer.example" };
             sqMail Email = new sqMail(null, To, "alerts@mailer.example", 1, null, "This is a simple task.");
             sqDB db = new sqDB(Name: "SqlADB", Host: "localhost", ServiceName: "SqlA", DBType: "Mongo", Port: "27017", UserName: "sqla", Password: "<db-password>");
-            sqMongoQueryJob<sqLog> LogJob = new sqMongoQueryJob<sqLog>(db,"Logs",Limits:100,SortDescending:-1);
+            sqMongoQueryJob<sqLog> LogJob = new sqMongoQueryJob<sqLog>(db,"Logs",Limit:100,Sort:new List<Tuple<string,bool>>{ Tuple.Create("Time",true) });
             Console.ReadLine();
             string Name = "SimpleTasK";
             string TaskDatabase = "SqlA";

@@ -5,6 +5,7 @@ using MongoDB.Bson.IO;
 using Newtonsoft.Json;
 using System.Xml;
 using JsonPrettyPrinterPlus;
+using JsonConvert = Newtonsoft.Json.JsonConvert;
 namespace torreRo
 {
     public static class sqHelpper
@@ -43,7 +44,7 @@ namespace torreRo
             else
                 return DBType.MSSQL;
         }
-        public static XmlDocument FormatJsonToXML(string json)
+        public static XmlDocument FormatJsonToXML(this string json)
         {
             XmlDocument XML = JsonConvert.DeserializeXmlNode(json);
             return XML;
@@ -60,7 +61,7 @@ namespace torreRo
             return BeautifyTaskJson;
 
         }
-        public static string BeautifyJson(string json)
+        public static string BeautifyJson(this string json)
         {
             JsonPrettyPrinter Jpp = new JsonPrettyPrinter(new JsonPrettyPrinterPlus.JsonPrettyPrinterInternals.JsonPPStrategyContext());
             return Jpp.PrettyPrint(json);

@@ -32,7 +32,7 @@ namespace torreRo
                 Console.WriteLine(LogMessage);
                 if (CreateMessageBox)
                 {
-                    System.Windows.MessageBox.Show(LogMessage);
+                    showMessageBox(LogMessage);
                 }
                 return Success;
             }
@@ -44,7 +44,7 @@ namespace torreRo
                 CallingData = new BsonDocument();
                 CallingData.Add("Classs", new StackFrame(1, true).GetMethod().ReflectedType.Name);
                 CallingData.Add("Method", new StackFrame(1, true).GetMethod().Name);
-                CallingData.Add("Thread", new BsonDocument().Add("Name", Thread.CurrentThread.Name)
+                CallingData.Add("Thread", new BsonDocument().Add("Name", BsonValue.Create(Thread.CurrentThread.Name))
                                                             .Add("Id", Thread.CurrentThread.ManagedThreadId)
                                                             .Add("IsAlive", Thread.CurrentThread.IsAlive.ToString()));
                 CallingData.Add("Caller", new BsonDocument().Add("Classs", new StackFrame(2, true).GetMethod().ReflectedType.Name)
@@ -59,9 +59,9 @@ namespace torreRo
             BsonArray _Params= new BsonArray();
             if (Params == null)
                 Params = new List<string>() { };
-            _Params.Add(Param);
+            _Params.Add(BsonValue.Create(Param));
             foreach (string param in Params)
-                _Params.Add(param);
+                _Params.Add(BsonValue.Create(param));
 
             BsonDocument BLog;
             try
@@ -69,8 +69,8 @@ namespace torreRo
                 BLog = new BsonDocument()
                        .Add("IsError", isError)
                        .Add("CallingData", CallingData)
-                       .Add("TaskName", TaskName)
-                       .Add("LogMessage", LogMessage)
+                       .Add("TaskName", BsonValue.Create(TaskName))
+                       .Add("LogMessage", BsonValue.Create(LogMessage))
                        .Add("LogID", LogID)
                        .Add("Params", _Params)
                        .Add("Time", DateTime.Now);
@@ -108,11 +108,17 @@ namespace torreRo
 
             if (CreateMessageBox)
             {
-                System.Windows.MessageBox.Show(LogMessage);
+                showMessageBox(LogMessage);
             }
 
             return Success;
        
+        }
+
+        //WPF's message box, in its own method: where WPF is missing only this call fails
+        static void showMessageBox(string LogMessage)
+        {
+            System.Windows.MessageBox.Show(LogMessage);
         }
     }
  
