@@ -44,9 +44,9 @@ namespace torreRo
             else
                 return DBType.MSSQL;
         }
-        public static XmlDocument FormatJsonToXML(this string json)
+        public static XmlDocument FormatJsonToXML(this string json, string RootName = null)
         {
-            XmlDocument XML = JsonConvert.DeserializeXmlNode(json);
+            XmlDocument XML = JsonConvert.DeserializeXmlNode(json, RootName);
             return XML;
         }
         public static string FormatXMLToJson(XmlDocument xml)

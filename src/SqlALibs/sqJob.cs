@@ -142,11 +142,11 @@ namespace torreRo
 
         public override sqJob renew()
         {
-            return new sqMongoNonQueryJob(this.Collection,sqHelpper.MongoCommand.update,this.QueryDocs,this.ExecuteTime);
+            return new sqMongoNonQueryJob(this.Collection,this.CommandType,this.QueryDocs,this.ObjectDocs,this.ExecuteTime);
         }
         public override sqJob copy()
         {
-            sqMongoNonQueryJob NewJob = new sqMongoNonQueryJob(this.Collection,sqHelpper.MongoCommand.update, this.QueryDocs,this.ExecuteTime);
+            sqMongoNonQueryJob NewJob = new sqMongoNonQueryJob(this.Collection,this.CommandType, this.QueryDocs,this.ObjectDocs,this.ExecuteTime);
             NewJob.IsDone = this.IsDone;
             NewJob.Result = this.Result;
             return NewJob;

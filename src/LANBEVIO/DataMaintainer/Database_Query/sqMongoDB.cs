@@ -84,8 +84,7 @@ namespace torreRo
         public void executeJob(int limit=0,int skip=0, string[] sortBy=null,sqHelpper.SortType SortType= sqHelpper.SortType.Descending)
         {
             List <ResultsAsT> res = new List<ResultsAsT>();
-            MongoDatabase db = DB.makeMongoConnection();
-            var collection = db.GetCollection<ResultsAsT>(CollectionName);
+            var collection = this.Collection;
             MongoCursor<ResultsAsT> li;
 
 
@@ -123,9 +122,7 @@ namespace torreRo
         public override void executeJob()
         {
             List<ResultsAsT> res = new List<ResultsAsT>();
-            MongoDatabase db = DB.makeMongoConnection();
-
-            var collection = db.GetCollection<ResultsAsT>(CollectionName);
+            var collection = this.Collection;
             MongoCursor<ResultsAsT> li;
 
 
@@ -181,13 +178,13 @@ namespace torreRo
 
         public override sqJob renew()
         {
-            return new sqMongoQueryJob<ResultsAsT>(DB, CollectionName, QueryDocs,null,Limit,Skip,Sort);
+            return DB == null ? new sqMongoQueryJob<ResultsAsT>(Collection, QueryDocs, null, Limit, Skip, Sort) : new sqMongoQueryJob<ResultsAsT>(DB, CollectionName, QueryDocs,null,Limit,Skip,Sort);
         }
 
 
         public override sqJob copy()
         {
-            sqMongoQueryJob<ResultsAsT> qj = new sqMongoQueryJob<ResultsAsT>(DB, CollectionName, QueryDocs, ExecuteTime, Limit, Skip, Sort);
+            sqMongoQueryJob<ResultsAsT> qj = DB == null ? new sqMongoQueryJob<ResultsAsT>(Collection, QueryDocs, ExecuteTime, Limit, Skip, Sort) : new sqMongoQueryJob<ResultsAsT>(DB, CollectionName, QueryDocs, ExecuteTime, Limit, Skip, Sort);
             qj.IsDone = IsDone;
             qj.QueryResult = QueryResult;
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using MongoDB.Bson;
+using MongoDB.Bson.IO;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Controls;
@@ -106,7 +107,7 @@ namespace torreRo
             string message = "";
             foreach (T item in this.Params)
             {
-                message += item.ToJson().FormatJsonToXML().ToString();
+                message += item.ToJson(new JsonWriterSettings { OutputMode = JsonOutputMode.RelaxedExtendedJson }).FormatJsonToXML(typeof(T).Name).OuterXml;
             }
             message += "\n\n";
             FileStream stream = new FileStream(FilePath, FileMode.Create, FileAccess.Write);
