@@ -34,6 +34,7 @@ namespace torreRo
         public bool TaskFirstTime { get; set; }
         public bool IsOk { get; set; }
         public static string FilesDirectory = @"c:\temp";
+        public static string SMTPServerAddress = "smtp.gmail.com";
 
 
 
@@ -178,14 +179,14 @@ namespace torreRo
                         applyResultsSettings((sqQueryTableResult)results[i], i);
                         if (SendMail)
                         {
-                            MailTamplate.sendThroughSMTP("smtp.gmail.com","<SMTP_PASSWORD>");
+                            MailTamplate.sendThroughSMTP(SMTPServerAddress,"<SMTP_PASSWORD>");
                             sqLogger.writeLog("Mail sent.", Name, MailTamplate.MailSubject);
                         }
                         if (SaveResultInFile)
                         {
-                            ((sqQueryTableResult)results[i]).makeFile(FilesDirectory + @"\" + NextRunTime.ToString().Replace('/', '.').Replace(':', '-') + "." + Name + "." + i + ".csv");
+                            ((sqQueryTableResult)results[i]).makeFile(Path.Combine(FilesDirectory, NextRunTime.ToString().Replace('/', '.').Replace(':', '-') + "." + Name + "." + i + ".csv"));
                             sqLogger.writeLog("Result saved in file.", Name,
-                                    FilesDirectory + @"\" + NextRunTime.ToString().Replace('/', '.').Replace(':', '-') + "." + Name + "." + i + ".csv");
+                                    Path.Combine(FilesDirectory, NextRunTime.ToString().Replace('/', '.').Replace(':', '-') + "." + Name + "." + i + ".csv"));
                         }
                     }
                 }

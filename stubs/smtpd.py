@@ -4,9 +4,10 @@ STARTTLS (the certificate that start.sh makes) and AUTH, which takes any passwor
 message it receives, with its envelope's recipients, to a file in /tmp/sqla-mail."""
 import os, ssl, time, uuid
 from aiosmtpd.controller import Controller
-from aiosmtpd.smtp import AuthResult
+from aiosmtpd.smtp import SMTP, AuthResult
 
 FOLDER = '/tmp/sqla-mail'
+SMTP.line_length_limit = 1 << 20  # as common servers do, it takes lines past RFC 5321's 1000 characters
 
 
 class Handler:
