@@ -28,7 +28,7 @@ public class LoggerAndHelperTests
         Assert.Equal(7, logged["LogID"]);
         Assert.True(logged["IsError"].AsBoolean);
         Assert.Equal("LoggerAndHelperTests", logged["CallingData"]["Classs"]);
-        MongoCollection<BsonDocument> logs = new MongoClient().GetServer().GetDatabase("SqlA").GetCollection<BsonDocument>("Logs");
+        MongoCollection<BsonDocument> logs = ProgramTests.Collection("Logs");
         Assert.Equal("LoggerTests", logs.FindAs<BsonDocument>(new QueryDocument("_id", logged["_id"])).Single()["TaskName"]);
         Assert.DoesNotContain(debug, File.ReadAllText(file));
         Assert.Empty(logs.FindAs<BsonDocument>(new QueryDocument("LogMessage", debug)));

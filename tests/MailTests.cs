@@ -35,8 +35,7 @@ public class MailTests
         Assert.Contains("<b>first</b><br>second<br>", sent[0]);
         Assert.Contains("filename=" + Path.GetFileName(attachment), sent[0]);
         Assert.Contains(sent, m => m.Contains(Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("attached text"))));
-        BsonDocument log = new MongoClient().GetServer().GetDatabase("SqlA").GetCollection<BsonDocument>("Logs")
-            .FindAs<BsonDocument>(new QueryDocument("Params", new BsonRegularExpression("no/such/file.csv"))).Last();
+        BsonDocument log = ProgramTests.LastLog("no/such/file.csv");
         Assert.Equal("Failed to add the attachments.", log["LogMessage"]);
     }
 
@@ -46,8 +45,7 @@ public class MailTests
         string subject = "Anonymous " + Guid.NewGuid();
         new sqMail(new[] { "text" }, new[] { "ops@mailer.example" }, "Anonymous", 1, null, subject).sendThroughSMTP("localhost");
         Assert.Empty(Mails(subject));
-        BsonDocument log = new MongoClient().GetServer().GetDatabase("SqlA").GetCollection<BsonDocument>("Logs")
-            .FindAs<BsonDocument>(new QueryDocument("Params", new BsonRegularExpression(subject))).Last();
+        BsonDocument log = ProgramTests.LastLog(subject);
         Assert.Equal("Failed to send the mail.", log["LogMessage"]);
     }
 

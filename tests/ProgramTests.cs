@@ -13,6 +13,12 @@ public class ProgramTests
         return new MongoClient().GetServer().GetDatabase("SqlA").GetCollection<BsonDocument>(name);
     }
 
+    // the newest log with a parameter that holds Text
+    internal static BsonDocument LastLog(string Text)
+    {
+        return Collection("Logs").FindAs<BsonDocument>(new QueryDocument("Params", new BsonRegularExpression(Text))).Last();
+    }
+
     [Fact]
     public void StartLogsAndStoresTheSimpleTask()
     {

@@ -73,8 +73,7 @@ public class SqlJobTests
         job.executeJob();
         Assert.True(job.IsDone);
         Assert.Null(job.QueryResult);
-        BsonDocument log = new MongoClient().GetServer().GetDatabase("SqlA").GetCollection<BsonDocument>("Logs")
-            .FindAs<BsonDocument>(new QueryDocument("Params", new BsonRegularExpression("no_such_table_in_sqla"))).Last();
+        BsonDocument log = ProgramTests.LastLog("no_such_table_in_sqla");
         Assert.Equal("Failed to execute the job.", log["LogMessage"]);
         Assert.True(log["IsError"].AsBoolean);
     }

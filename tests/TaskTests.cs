@@ -37,7 +37,7 @@ public class TaskTests
         SqlJobTests.Run("delete from " + name + " where item = 'ink'; insert into " + name + " values ('cap', 3)");
         task.runTask();
         Assert.Single(MailTests.Mails(subject));
-        Assert.NotEmpty(new MongoClient().GetServer().GetDatabase("SqlA").GetCollection<BsonDocument>("Logs")
+        Assert.NotEmpty(ProgramTests.Collection("Logs")
             .FindAs<BsonDocument>(new QueryDocument { { "TaskName", name }, { "LogMessage", "Task not need to run yet." } }));
 
         task.runTask(true);
