@@ -6,6 +6,9 @@ using MongoDB.Driver;
 using torreRo;
 using Xunit;
 
+// the tests share sqLogger's and sqTask's static settings, so they run one at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class ProgramTests
 {
     internal static MongoCollection<BsonDocument> Collection(string name)
