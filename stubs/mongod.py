@@ -3,7 +3,7 @@
 wire protocol on localhost:27017 and python3-mongomock keeps the data and runs the
 queries, for what MongoDB.Driver 2.30 sends (handshake, listDatabases, insert, find,
 update, delete). The data lives in memory while it runs."""
-import sys, time, mockupdb, mongomock
+import time, mockupdb, mongomock
 
 store = mongomock.MongoClient()
 
@@ -47,7 +47,7 @@ def respond(request):
     return True
 
 
-server = mockupdb.MockupDB(port=int(sys.argv[1]) if len(sys.argv) > 1 else 27017)
+server = mockupdb.MockupDB(port=27017)
 server.autoresponds(respond)
 server.run()
 while True:
