@@ -17,8 +17,8 @@ if [ ! -f /etc/sqla-smtp/cert.pem ]; then
 fi
 
 up() { (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null; }
-up 27017 || setsid /usr/bin/python3 "$here/mongod.py" >/tmp/sqla-mongod.log 2>&1 < /dev/null &
-up 587 || setsid /usr/bin/python3 "$here/smtpd.py" >/tmp/sqla-smtpd.log 2>&1 < /dev/null &
+up 27017 || exec setsid /usr/bin/python3 "$here/mongod.py" >/tmp/sqla-mongod.log 2>&1 < /dev/null &
+up 587 || exec setsid /usr/bin/python3 "$here/smtpd.py" >/tmp/sqla-smtpd.log 2>&1 < /dev/null &
 pg_ctlcluster "$(ls /etc/postgresql | head -1)" main start >/dev/null 2>&1 || true
 for port in 27017 587 5432; do
   for i in $(seq 60); do up $port && break; sleep 0.5; done
