@@ -176,8 +176,8 @@ namespace torreRo
                 {
                     if (results[i].GetType() == typeof(sqQueryTableResult))
                     {
-                        applyResultsSettings((sqQueryTableResult)results[i], i);
-                        if (SendMail)
+                        bool toSend = applyResultsSettings((sqQueryTableResult)results[i], i);
+                        if (SendMail && toSend)
                         {
                             MailTamplate.sendThroughSMTP(SMTPServerAddress,"<SMTP_PASSWORD>");
                             sqLogger.writeLog("Mail sent.", Name, MailTamplate.MailSubject);
@@ -260,7 +260,8 @@ namespace torreRo
         ///<summary>
         ///<para>Apply result settings.</para>
         ///</summary>
-        public void applyResultsSettings(sqQueryTableResult result, int jobIndex)
+        ///<return name="bool">True if the result is to be mailed.</return>
+        public bool applyResultsSettings(sqQueryTableResult result, int jobIndex)
         {
             //Wont to send if the result is empty?
             if (result.isEmpty()) sqLogger.writeLog("Query results is empty.", Name);
@@ -293,6 +294,7 @@ namespace torreRo
                                 diffs[0].makeHtmlMessage("Equels resulrs", "lightgreen")
                             };
                         }
+                        return true;
 
                     }
                 }
@@ -301,8 +303,10 @@ namespace torreRo
                     MailTamplate.HTMLParams = new string[] {
                         result.makeHtmlMessage(MailDefualtText)
                     };
+                    return true;
                 }
             }
+            return false;
         }
         ///<summary>
         ///<para>Save the last jobs in lastJobs arry and copy every job to new sqJob with oparation of renew.</para>

@@ -89,7 +89,7 @@ namespace MongoDB.Driver
         public UpdateDocument(IEnumerable<BsonElement> elements) : base(elements) { }
     }
 
-    // writes and reads the two documents above as plain BSON documents
+    // writes and reads QueryDocument, UpdateDocument and SortByBuilder as plain BSON documents
     public class DocumentSerializer<TDocument> : ClassSerializerBase<TDocument> where TDocument : BsonDocument, new()
     {
         protected override void SerializeValue(BsonSerializationContext context, BsonSerializationArgs args, TDocument value)
@@ -107,9 +107,17 @@ namespace MongoDB.Driver
 
 namespace MongoDB.Driver.Builders
 {
+    // a sort order, one key after another
+    [BsonSerializer(typeof(DocumentSerializer<SortByBuilder>))]
+    public class SortByBuilder : BsonDocument
+    {
+        public SortByBuilder Ascending(params string[] keys) { foreach (string k in keys) Add(k, 1); return this; }
+        public SortByBuilder Descending(params string[] keys) { foreach (string k in keys) Add(k, -1); return this; }
+    }
+
     public static class SortBy
     {
-        public static BsonDocument Ascending(params string[] keys) { return new BsonDocument(keys.Select(k => new BsonElement(k, 1))); }
-        public static BsonDocument Descending(params string[] keys) { return new BsonDocument(keys.Select(k => new BsonElement(k, -1))); }
+        public static SortByBuilder Ascending(params string[] keys) { return new SortByBuilder().Ascending(keys); }
+        public static SortByBuilder Descending(params string[] keys) { return new SortByBuilder().Descending(keys); }
     }
 }

@@ -14,10 +14,12 @@ public class LoggerAndHelperTests
     public void LogGoesToTheDatabaseAndAFileAndDebugOnlyMessagesDoNot()
     {
         string file = Path.GetTempFileName(), debug = "debug only " + Guid.NewGuid();
-        sqLogger.FilePath = file;
         sqLogger.ToFile = true;
         try
         {
+            Assert.True(sqLogger.writeLog("to the default file"));
+            Assert.Contains("to the default file", File.ReadAllText("SqlA.log"));
+            sqLogger.FilePath = file;
             Assert.True(sqLogger.writeLog("to the file", "LoggerTests", "p1", new List<string> { "p2" }, 7, true));
             Assert.True(sqLogger.writeLog(debug, debugOnly: true));
         }

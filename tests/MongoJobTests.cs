@@ -59,6 +59,12 @@ public class MongoJobTests
         renewed.executeJob();
         Assert.Equal(new[] { 4, 3 }, Ks(renewed));
         Assert.Equal(new[] { 5, 4 }, Ks(job.copy()));
+        Assert.Equal(job.ExecuteTime, job.copy().ExecuteTime);
+
+        var sorted = new sqMongoQueryJob<BsonDocument>(DB, "Query", null, null, -1, -1,
+            new List<Tuple<string, bool>> { Tuple.Create("g", false), Tuple.Create("k", true) });
+        ((sqJob)sorted).executeJob();
+        Assert.Equal(new[] { 4, 2, 0, 5, 3, 1 }, Ks(sorted));
     }
 
     [Fact]
@@ -94,6 +100,7 @@ public class MongoJobTests
         var insert = new sqMongoNonQueryJob(DB, sqHelpper.MongoCommand.insert, "NonQuery", null, new BsonDocument { { "k", 10 }, { "g", "c" } });
         insert.executeJob<BsonDocument>();
         Assert.True(insert.getResult());
+        Assert.True(insert.IsDone);
         Assert.Single(c.FindAs<BsonDocument>(new QueryDocument("g", "c")));
         new sqMongoNonQueryJob(c, sqHelpper.MongoCommand.remove, new QueryDocument("g", "c")).executeJob<BsonDocument>();
         Assert.Empty(c.FindAs<BsonDocument>(new QueryDocument("g", "c")));
@@ -110,6 +117,7 @@ public class MongoJobTests
         Assert.True(replaced["replaced"].AsBoolean);
 
         var remove = new sqMongoNonQueryJob(DB, sqHelpper.MongoCommand.remove, "NonQuery", new QueryDocument("g", "a"));
+        Assert.Equal(remove.ExecuteTime, remove.copy().ExecuteTime);
         ((sqMongoNonQueryJob)remove.copy()).executeJob<BsonDocument>();
         Assert.Empty(c.FindAs<BsonDocument>(new QueryDocument("g", "a")));
         Assert.Equal(4, c.FindAllAs<BsonDocument>().Count());

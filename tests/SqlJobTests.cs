@@ -57,10 +57,12 @@ public class SqlJobTests
         Assert.Equal(new object[] { 2, "bob" }, result.getRow(1));
         Assert.Equal(new object[] { "ann", "bob" }, result.getColumn(1));
         Assert.Equal("bob", result.getCellValue(1, 1));
+        Assert.Equal("2", result.getCellValue(1, 0));
 
         sqSqlQueryJob copy = (sqSqlQueryJob)job.copy();
         Assert.True(copy.IsDone);
         Assert.Same(result, copy.getResult());
+        Assert.Equal(job.ExecuteTime, copy.ExecuteTime);
         sqSqlQueryJob renewed = (sqSqlQueryJob)job.renew();
         Assert.False(renewed.IsDone);
         Assert.Equal(job.Query, renewed.Query);

@@ -54,6 +54,8 @@ public class TaskTests
         Assert.Contains("<b>box</font>", mail);
         Assert.DoesNotContain("Equels resulrs", mail);
         Assert.Equal(3, MailTests.Mails(subject).Length);
+        task.runTask(true); // no change, and SendIfNoDiff is off
+        Assert.Equal(3, MailTests.Mails(subject).Length);
     }
 
     [Fact]

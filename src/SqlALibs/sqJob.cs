@@ -79,6 +79,10 @@ namespace torreRo
             {
                 this.ExecuteTime = DateTime.Now;
             }
+            else
+            {
+                this.ExecuteTime = QueryTime.Value;
+            }
             this.CommandType = CommandType;
             this.DB = DB;
             this.CollectionName = CollectionName;
@@ -97,6 +101,10 @@ namespace torreRo
             {
                 this.ExecuteTime = DateTime.Now;
             }
+            else
+            {
+                this.ExecuteTime = QueryTime.Value;
+            }
             this.CommandType = CommandType;
             this.Collection = Collection;
             this.QueryDocs = QueryDocs;
@@ -114,6 +122,7 @@ namespace torreRo
                 this.executeUpdateJob<T>();
             if (CommandType == sqHelpper.MongoCommand.remove)
                 this.executeRemoveJob();
+            this.IsDone = true;
         }
         void executeInsertJob<T>()
         {

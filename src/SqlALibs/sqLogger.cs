@@ -13,7 +13,7 @@ namespace torreRo
         public static bool DebugMode = false;
         public static bool ToDB = true;
         public static bool ToFile = false;
-        public static string FilePath = ".";
+        public static string FilePath = "SqlA.log";
         public static bool writeLog(
                             string LogMessage = null,
                             string TaskName = null,

@@ -44,6 +44,8 @@ namespace torreRo
         {
             if (!QueryTime.HasValue)
                 ExecuteTime = DateTime.Now;
+            else
+                ExecuteTime = QueryTime.Value;
 
 
                 this.DB = DB;
@@ -67,6 +69,8 @@ namespace torreRo
         {
             if (!QueryTime.HasValue)
                 ExecuteTime = DateTime.Now;
+            else
+                ExecuteTime = QueryTime.Value;
 
 
             this.QueryDocs = QueryDocs;
@@ -139,13 +143,15 @@ namespace torreRo
             {
                 try
                 {
+                    SortByBuilder sortBy = new SortByBuilder();
                     foreach (Tuple<string, bool> item in Sort)
                     {
                         if (!item.Item2)
-                            li.SetSortOrder(SortBy.Ascending(item.Item1));
+                            sortBy.Ascending(item.Item1);
                         else
-                            li.SetSortOrder(SortBy.Descending(item.Item1));
+                            sortBy.Descending(item.Item1);
                     }
+                    li.SetSortOrder(sortBy);
                 }
                 catch { }
             }

@@ -19,6 +19,8 @@ namespace torreRo
         {
             if (!QueryTime.HasValue)
                ExecuteTime = DateTime.Now;
+            else
+               ExecuteTime = QueryTime.Value;
             
 
             this.DB = DB;

@@ -109,7 +109,7 @@ namespace torreRo
         public string getCellValue(int RowNum, int ColumnNum)
         {
 
-            return (string)this.Params[RowNum][ColumnNum];
+            return this.Params[RowNum][ColumnNum]?.ToString();
         }
         public List<object> getRow(int RowNum)
         {
