@@ -158,14 +158,7 @@ namespace torreRo
 
                     {
 
-                        string msg = "Failed to add the attachments.";
-
-                        bool showMsg = true;
-
-                        List<string> details = new List<string>() { e.ToString(), AttachmentsPaths.ToJson() };
-
-
-                        sqLogger.writeLog(msg, null, null, details, 0, showMsg, false, false);
+                        sqLogger.writeLog("Failed to add the attachments.", null, null, new List<string>() { e.ToString(), AttachmentsPaths.ToJson() }, 0, true, false, false);
 
                     }
 
@@ -208,14 +201,7 @@ namespace torreRo
 
             {
 
-                string msg = "Failed to send the mail.";
-
-                bool showMsg = true;
-
-                List<string> details = new List<string>() { e.ToString(), this.ToJson() };
-
-
-                sqLogger.writeLog(msg, null, null, details, 0, showMsg, false, false);
+                sqLogger.writeLog("Failed to send the mail.", null, null, new List<string>() { e.ToString(), this.ToJson() }, 0, true, false, false);
 
             }
 
@@ -252,14 +238,14 @@ namespace torreRo
 
 
 
-                Recipients recips = (Recipients)oMsg.Recipients;
+                Recipients recips = oMsg.Recipients;
 
 
                 foreach (string recip in Recipients)
 
                 {
 
-                    Recipient recipient = (Recipient)recips.Add(recip);
+                    Recipient recipient = recips.Add(recip);
 
                     recipient.Resolve();
 
@@ -270,33 +256,26 @@ namespace torreRo
 
                 {
 
-                    int sourceFIle = 0;
+                    int position = 0;
 
                     try
 
                     {
 
-                        sourceFIle = oMsg.Body.Length + 1;
+                        position = oMsg.Body.Length + 1;
 
 
                         const int attachType_by_value = 1;
 
                         string displayName = "MyAttachment";
-                        var oAttachment = oMsg.Attachments.Add(file, attachType_by_value, sourceFIle, displayName);
+                        oMsg.Attachments.Add(file, attachType_by_value, position, displayName);
                     }
 
                     catch (Exception e)
 
                     {
 
-                        string msg = "Failed to add the attachments.";
-
-                        bool showMsg = true;
-
-                        List<string> details = new List<string>() { e.ToString(), AttachmentsPaths.ToJson() };
-
-
-                        sqLogger.writeLog(msg, null, null, details, 0, showMsg, false, false);
+                        sqLogger.writeLog("Failed to add the attachments.", null, null, new List<string>() { e.ToString(), AttachmentsPaths.ToJson() }, 0, true, false, false);
 
                     }
 
@@ -320,13 +299,7 @@ namespace torreRo
             }
             catch (Exception e)
             {
-                string msg = "Failed to send the mail.";
-
-                bool showMsg = true;
-
-                List<string> details = new List<string>() { e.ToString(), this.ToJson() };
-
-                sqLogger.writeLog(msg, null, null, details, 0, showMsg, false, false);
+                sqLogger.writeLog("Failed to send the mail.", null, null, new List<string>() { e.ToString(), this.ToJson() }, 0, true, false, false);
             }
 
 
