@@ -25,10 +25,10 @@ namespace torreRo
             sqMongoQueryJob<sqLog> LogJob = new sqMongoQueryJob<sqLog>(db,"Logs",Limit:100,Sort:new List<Tuple<string,bool>>{ Tuple.Create("Time",true) });
             Console.ReadLine();
             string Name = "SimpleTasK";
-            string TaskDatabase = "SqlA";
+            string Creator = "SqlA";
 
                 sqTask NewTask = new sqTask(Name,
-                                            TaskDatabase,
+                                            Creator,
                                             new sqJob[]{ LogJob },
                                             true,
                                             default(DateTime),

@@ -107,8 +107,7 @@ namespace torreRo
                 throw new Exception();
             else
             {
-                MongoDatabase db = MongoServer.GetDatabase(ServiceName);
-                return db;
+                return MongoServer.GetDatabase(ServiceName);
             
             }
 

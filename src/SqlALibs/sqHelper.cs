@@ -46,8 +46,7 @@ namespace torreRo
         }
         public static XmlDocument FormatJsonToXML(this string json, string RootName = null)
         {
-            XmlDocument XML = JsonConvert.DeserializeXmlNode(json, RootName);
-            return XML;
+            return JsonConvert.DeserializeXmlNode(json, RootName);
         }
         public static string FormatXMLToJson(XmlDocument xml)
         {
@@ -57,8 +56,7 @@ namespace torreRo
         {
             string TaskJson = Task.ToJson();
             JsonPrettyPrinter Jpp = new JsonPrettyPrinter(new JsonPrettyPrinterPlus.JsonPrettyPrinterInternals.JsonPPStrategyContext());
-            string BeautifyTaskJson = Jpp.PrettyPrint(TaskJson);
-            return BeautifyTaskJson;
+            return Jpp.PrettyPrint(TaskJson);
 
         }
         public static string BeautifyJson(this string json)

@@ -86,8 +86,8 @@ namespace torreRo
             this.CommandType = CommandType;
             this.DB = DB;
             this.CollectionName = CollectionName;
-            MongoDatabase _DB = this.DB.makeMongoConnection();
-            this.Collection = _DB.GetCollection<BsonDocument>(this.CollectionName);
+            MongoDatabase database = this.DB.makeMongoConnection();
+            this.Collection = database.GetCollection<BsonDocument>(this.CollectionName);
             this.QueryDocs = QueryDocs;
             this.ObjectDocs = ObjectDocs;
             this.Result =false;

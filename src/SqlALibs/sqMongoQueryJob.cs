@@ -55,11 +55,11 @@ namespace torreRo
                 this.IsDone = false;
 
 
-                var server = this.DB.makeMongoConnection();
+                var database = this.DB.makeMongoConnection();
 
                 Console.WriteLine(this.DB.ToJson());
 
-                this.Collection = server.GetCollection<BsonDocument>(this.CollectionName);
+                this.Collection = database.GetCollection<BsonDocument>(this.CollectionName);
                 this.Limit = Limit;
                 this.Skip = Skip;
                 this.Sort = Sort;

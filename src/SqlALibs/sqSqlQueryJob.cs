@@ -51,7 +51,7 @@ namespace torreRo
                     QueryResult = new sqQueryTableResult(new List<object>() { }, new List<List<object>>() { });
 
 
-                    for (int i = 0; i < (int)data.FieldCount; ++i)
+                    for (int i = 0; i < data.FieldCount; ++i)
                     {
                         this.QueryResult.Titles.Add(data.GetName(i));
                     }
@@ -59,7 +59,7 @@ namespace torreRo
 
                     while (data.Read())
                     {
-                        object[] args = new object[(int)data.FieldCount];
+                        object[] args = new object[data.FieldCount];
                         List<object> Param = new List<object>();
 
                         data.GetValues(args);
